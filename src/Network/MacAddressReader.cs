@@ -15,7 +15,7 @@ namespace Network
             string address = string.Empty;
             try
             {
-                long size = Marshal.SizeOf(typeof(ProcessRecord));
+                long size = Marshal.SizeOf(typeof(IpAdapterInfo));
                 IntPtr buffer = Marshal.AllocHGlobal(new IntPtr(size));
                 int result = GetAdaptersInfo(buffer, ref size);
                 // A result of 111 means the buffer was too small, and size now holds the byte
@@ -30,10 +30,10 @@ namespace Network
                 {
                     // Only the first record in the buffer is read, so only one adapter's bytes are
                     // appended.
-                    ProcessRecord info = (ProcessRecord)Marshal.PtrToStructure(buffer, typeof(ProcessRecord));
-                    for (int index = 0; index < info.Attributes; index++)
+                    IpAdapterInfo info = (IpAdapterInfo)Marshal.PtrToStructure(buffer, typeof(IpAdapterInfo));
+                    for (int index = 0; index < info.AddressLength; index++)
                     {
-                        address += info.Reserved[index].ToString(h.u.eq(134));
+                        address += info.Address[index].ToString(h.u.eq(134));
                     }
                 }
 

@@ -6,10 +6,9 @@ namespace App.NativeTypes
 {
     /// <summary>
     /// The IP_ADAPTER_INFO record that GetAdaptersInfo writes, in its sequential layout.
-    /// Attributes is the address length and Reserved the 8-byte address.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
-    internal struct ProcessRecord
+    internal struct IpAdapterInfo
     {
         public IntPtr Next;
         public uint ComboIndex;
@@ -17,9 +16,9 @@ namespace App.NativeTypes
         public string AdapterName;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 132)]
         public string Description;
-        public uint Attributes;
+        public uint AddressLength;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
-        public byte[] Reserved;
+        public byte[] Address;
         public uint Index;
         public uint Type;
         public uint DhcpEnabled;
