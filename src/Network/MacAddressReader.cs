@@ -7,7 +7,7 @@ namespace Network
     internal class MacAddressReader
     {
         [DllImport("iphlpapi.dll", EntryPoint = "GetAdaptersInfo", CharSet = CharSet.Ansi)]
-        public static extern int GetAdaptersInfo(IntPtr p0, ref long p1);
+        public static extern int GetAdaptersInfo(IntPtr buffer, ref long size);
 
         internal static string GetMacAddress()
         {
