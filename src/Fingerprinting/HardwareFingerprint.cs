@@ -40,9 +40,8 @@ namespace Fingerprinting
         #region MD5
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static byte[] ComputeMd5(object o)
+        internal static byte[] ComputeMd5(byte[] input)
         {
-            byte[] input = (byte[])o;
             uint[] words = new uint[16];
 
             // Pads the message to 448 bits mod 512, which leaves room for the 64-bit length. For a
@@ -192,27 +191,27 @@ namespace Fingerprinting
         #region Functions
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static void RoundF(ref uint a, uint b, uint c, uint d, uint index, ushort shift, uint step, object words)
+        private static void RoundF(ref uint a, uint b, uint c, uint d, uint index, ushort shift, uint step, uint[] words)
         {
-            a = b + RotateLeft(a + (b & c | ~b & d) + ((uint[])words)[index] + SineTable[step - 1u], shift);
+            a = b + RotateLeft(a + (b & c | ~b & d) + words[index] + SineTable[step - 1u], shift);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static void RoundG(ref uint a, uint b, uint c, uint d, uint index, ushort shift, uint step, object words)
+        private static void RoundG(ref uint a, uint b, uint c, uint d, uint index, ushort shift, uint step, uint[] words)
         {
-            a = b + RotateLeft(a + (b & d | c & ~d) + ((uint[])words)[index] + SineTable[step - 1u], shift);
+            a = b + RotateLeft(a + (b & d | c & ~d) + words[index] + SineTable[step - 1u], shift);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static void RoundH(ref uint a, uint b, uint c, uint d, uint index, ushort shift, uint step, object words)
+        private static void RoundH(ref uint a, uint b, uint c, uint d, uint index, ushort shift, uint step, uint[] words)
         {
-            a = b + RotateLeft(a + (b ^ c ^ d) + ((uint[])words)[index] + SineTable[step - 1u], shift);
+            a = b + RotateLeft(a + (b ^ c ^ d) + words[index] + SineTable[step - 1u], shift);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static void RoundI(ref uint a, uint b, uint c, uint d, uint index, ushort shift, uint step, object words)
+        private static void RoundI(ref uint a, uint b, uint c, uint d, uint index, ushort shift, uint step, uint[] words)
         {
-            a = b + RotateLeft(a + (c ^ (b | ~d)) + ((uint[])words)[index] + SineTable[step - 1u], shift);
+            a = b + RotateLeft(a + (c ^ (b | ~d)) + words[index] + SineTable[step - 1u], shift);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
