@@ -39,7 +39,6 @@ namespace Fingerprinting
 
         #region MD5
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static byte[] ComputeMd5(byte[] input)
         {
             uint[] words = new uint[16];
@@ -190,31 +189,26 @@ namespace Fingerprinting
 
         #region Functions
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void RoundF(ref uint a, uint b, uint c, uint d, uint index, ushort shift, uint step, uint[] words)
         {
             a = b + RotateLeft(a + (b & c | ~b & d) + words[index] + SineTable[step - 1u], shift);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void RoundG(ref uint a, uint b, uint c, uint d, uint index, ushort shift, uint step, uint[] words)
         {
             a = b + RotateLeft(a + (b & d | c & ~d) + words[index] + SineTable[step - 1u], shift);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void RoundH(ref uint a, uint b, uint c, uint d, uint index, ushort shift, uint step, uint[] words)
         {
             a = b + RotateLeft(a + (b ^ c ^ d) + words[index] + SineTable[step - 1u], shift);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void RoundI(ref uint a, uint b, uint c, uint d, uint index, ushort shift, uint step, uint[] words)
         {
             a = b + RotateLeft(a + (c ^ (b | ~d)) + words[index] + SineTable[step - 1u], shift);
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static uint RotateLeft(uint value, ushort shift)
         {
             return value >> 32 - shift | value << shift;
@@ -224,7 +218,6 @@ namespace Fingerprinting
 
         #endregion
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         [STAThread]
         private static void Main(string[] args)
         {
@@ -301,7 +294,6 @@ namespace Fingerprinting
         }
 
         #region Hwid
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static string BuildFingerprint(bool includeOs, bool includeProcessor, bool includeSystem, bool includeDevice)
         {
             string text = "";
@@ -368,7 +360,6 @@ namespace Fingerprinting
             return text;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static string GetDeviceId()
         {
             if (_deviceIdLoaded)
@@ -460,7 +451,6 @@ namespace Fingerprinting
             return "";
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static string GetOsValue()
         {
             if (!_osValueLoaded)
@@ -498,7 +488,6 @@ namespace Fingerprinting
             return _osValue;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static string GetProcessorId()
         {
             // Prefers the MAC address reader and falls back to a WMI query only when it returns an
@@ -549,7 +538,6 @@ namespace Fingerprinting
             return _processorId;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static string GetSystemValues()
         {
             if (!_systemValuesLoaded)
@@ -572,7 +560,6 @@ namespace Fingerprinting
             return _systemValues;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static string GetFirstSystemValue()
         {
             if (!_firstSystemValueLoaded)
@@ -583,7 +570,6 @@ namespace Fingerprinting
             return _firstSystemValue;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static string QueryFirstSystemValue()
         {
             string result;
@@ -625,7 +611,6 @@ namespace Fingerprinting
             return result;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static string GetSecondSystemValue()
         {
             if (!_secondSystemValueLoaded)
@@ -636,7 +621,6 @@ namespace Fingerprinting
             return _secondSystemValue;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static string QuerySecondSystemValue()
         {
             string result;
@@ -678,7 +662,6 @@ namespace Fingerprinting
             return result;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static string GetThirdSystemValue()
         {
             if (!_thirdSystemValueLoaded)
@@ -689,7 +672,6 @@ namespace Fingerprinting
             return _thirdSystemValue;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static string QueryThirdSystemValue()
         {
             string result;
@@ -734,13 +716,11 @@ namespace Fingerprinting
 
         #region Special Functions
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public HardwareFingerprint()
         {
             Bootstrapper.Touch();
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         static HardwareFingerprint()
         {
             Bootstrapper.Touch();
