@@ -807,16 +807,6 @@ namespace Fingerprinting
             _thirdSystemValueLoaded = false;
         }
 
-        internal static bool IsTrue()
-        {
-            return true;
-        }
-
-        internal static bool IsFalse()
-        {
-            return false;
-        }
-
         #endregion
     }
 }
