@@ -232,18 +232,18 @@ namespace Fingerprinting
                 // 1 turns a source on, and any other value turns it off. The order is OS,
                 // processor, system, device.
                 FileStream fileStream = new FileStream(Application.ExecutablePath, FileMode.Open, FileAccess.Read);
-                byte[] array = new byte[fileStream.Length];
-                fileStream.Read(array, 0, Convert.ToInt32(fileStream.Length));
+                byte[] fileBytes = new byte[fileStream.Length];
+                fileStream.Read(fileBytes, 0, Convert.ToInt32(fileStream.Length));
                 fileStream.Close();
-                includeOs = array[array.Length - 1 - 3] == 1;
-                includeProcessor = array[array.Length - 1 - 2] == 1;
-                includeSystem = array[array.Length - 1 - 1] == 1;
-                includeDevice = array[array.Length - 1] == 1;
+                includeOs = fileBytes[fileBytes.Length - 1 - 3] == 1;
+                includeProcessor = fileBytes[fileBytes.Length - 1 - 2] == 1;
+                includeSystem = fileBytes[fileBytes.Length - 1 - 1] == 1;
+                includeDevice = fileBytes[fileBytes.Length - 1] == 1;
             }
             catch
             {
             }
-            bool flag = false;
+            bool quiet = false;
             // The default output file sits next to the executable. An explicit path argument
             // replaces it.
             string path = Path.GetDirectoryName(Application.ExecutablePath) + h.u.eq(0);
@@ -251,13 +251,13 @@ namespace Fingerprinting
             // taken as the output path, and the last such argument wins.
             for (int i = 0; i < args.Length; i++)
             {
-                if (args[i].ToString() == h.u.eq(34))
+                if (args[i] == h.u.eq(34))
                 {
-                    flag = true;
+                    quiet = true;
                 }
-                else if (args[i].ToString() == h.u.eq(42))
+                else if (args[i] == h.u.eq(42))
                 {
-                    flag = true;
+                    quiet = true;
                 }
                 else
                 {
@@ -266,15 +266,15 @@ namespace Fingerprinting
             }
             // The fingerprint is computed before writing, so a failed write still echoes nothing
             // but leaves the code unaffected.
-            string text = BuildFingerprint(includeOs, includeProcessor, includeSystem, includeDevice);
+            string code = BuildFingerprint(includeOs, includeProcessor, includeSystem, includeDevice);
             try
             {
                 // FileMode.Create overwrites an existing file. Write errors are swallowed, and in
                 // that case the console write inside the same block may not happen either.
-                FileStream fileStream2 = new FileStream(path, FileMode.Create, FileAccess.ReadWrite);
-                StreamWriter streamWriter = new StreamWriter(fileStream2);
-                streamWriter.Write(text);
-                Console.Write(text);
+                FileStream outputStream = new FileStream(path, FileMode.Create, FileAccess.ReadWrite);
+                StreamWriter streamWriter = new StreamWriter(outputStream);
+                streamWriter.Write(code);
+                Console.Write(code);
                 streamWriter.Close();
             }
             catch
@@ -283,7 +283,7 @@ namespace Fingerprinting
             try
             {
                 // The notice shows the path even if writing it failed.
-                if (!flag)
+                if (!quiet)
                 {
                     MessageBox.Show(h.u.eq(58) + Environment.NewLine + path, h.u.eq(108), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
