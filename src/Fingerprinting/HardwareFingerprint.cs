@@ -371,7 +371,7 @@ namespace Fingerprinting
             _deviceIdLoaded = true;
             try
             {
-                ArrayList arrayList = new ArrayList();
+                ArrayList savedKeys = new ArrayList();
                 ManagementObjectSearcher managementObjectSearcher = new ManagementObjectSearcher(h.u.eq(162));
                 foreach (ManagementObject managementObject in managementObjectSearcher.Get())
                 {
@@ -389,31 +389,31 @@ namespace Fingerprinting
                     {
                         continue;
                     }
-                    bool flag = true;
+                    bool included = true;
                     if (managementObject[h.u.eq(296)] != null && managementObject[h.u.eq(296)].ToString() == h.u.eq(318))
                     {
-                        flag = false;
+                        included = false;
                     }
-                    if (!flag)
+                    if (!included)
                     {
                         continue;
                     }
-                    object obj = managementObject[h.u.eq(352)] != null ? managementObject[h.u.eq(352)] : null;
+                    object value = managementObject[h.u.eq(352)];
                     // A missing, blank, or control-character-prefixed value (char 31) is not
                     // usable directly. The entry's key is saved for the second lookup.
-                    if (obj == null || obj.ToString().Trim() == string.Empty || obj.ToString()[0] == Convert.ToChar(31))
+                    if (value == null || value.ToString().Trim() == string.Empty || value.ToString()[0] == Convert.ToChar(31))
                     {
-                        arrayList.Add(managementObject[h.u.eq(224)].ToString());
+                        savedKeys.Add(managementObject[h.u.eq(224)].ToString());
                         continue;
                     }
-                    _deviceId = obj.ToString().Trim();
+                    _deviceId = value.ToString().Trim();
                     return _deviceId;
                 }
                 // The second query runs once, and its collection is re-enumerated for each saved
                 // key.
                 managementObjectSearcher = new ManagementObjectSearcher(h.u.eq(380));
                 ManagementObjectCollection managementObjectCollection = managementObjectSearcher.Get();
-                foreach (string item in arrayList)
+                foreach (string item in savedKeys)
                 {
                     foreach (ManagementObject managementObject2 in managementObjectCollection)
                     {
@@ -421,8 +421,8 @@ namespace Fingerprinting
                         {
                             continue;
                         }
-                        string text = managementObject2[h.u.eq(450)].ToString();
-                        if (text != item)
+                        string key = managementObject2[h.u.eq(450)].ToString();
+                        if (key != item)
                         {
                             continue;
                         }
@@ -430,16 +430,16 @@ namespace Fingerprinting
                         {
                             continue;
                         }
-                        object obj2 = managementObject2[h.u.eq(352)];
+                        object value = managementObject2[h.u.eq(352)];
                         // A match with an unusable value stops the search for this key only. The
                         // next saved key is then tried.
-                        if (obj2 == null || obj2.ToString() == string.Empty || obj2.ToString()[0] == Convert.ToChar(31))
+                        if (value == null || value.ToString() == string.Empty || value.ToString()[0] == Convert.ToChar(31))
                         {
                             break;
                         }
                         // A substring is stripped here, and only in this path, so values from the
                         // two queries are normalised differently.
-                        _deviceId = obj2.ToString().Trim().Replace(h.u.eq(460), "");
+                        _deviceId = value.ToString().Trim().Replace(h.u.eq(460), "");
                         return _deviceId;
                     }
                 }
