@@ -544,13 +544,7 @@ namespace Fingerprinting
             {
                 try
                 {
-                    string[] parts = new string[5];
-                    parts[0] = GetFirstSystemValue();
-                    parts[1] = h.u.eq(142);
-                    parts[2] = GetSecondSystemValue();
-                    parts[3] = h.u.eq(142);
-                    parts[4] = GetThirdSystemValue();
-                    _systemValues = string.Concat(parts);
+                    _systemValues = GetFirstSystemValue() + h.u.eq(142) + GetSecondSystemValue() + h.u.eq(142) + GetThirdSystemValue();
                 }
                 catch
                 {
